@@ -1,0 +1,7 @@
+namespace PhotoService.CameraClients
+{
+    public interface ICameraClient
+    {
+        ValueTask<byte[]> TakePhoto();
+    }
+}
