@@ -1,0 +1,9 @@
+namespace PhotoService.resx
+{
+    internal static class Constants
+    {
+        public const string ConfigSection = "Section";
+        public const string CamerasSettingsSectionName = "Cameras";
+        public const string PhotosFileExtention = ".jpg";
+    }
+}
