@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Http;
 
 using PhotoService.Configuration;
 using PhotoService.resx;
+using System.Collections.Concurrent;
 using ConfigurationSection = PhotoService.Configuration.ConfigurationSection;
 
 namespace PhotoService.CameraClients
@@ -15,7 +16,7 @@ namespace PhotoService.CameraClients
         private readonly ICameraClientFactory _clientFactory;
         private readonly ConfigurationSection _configurationSection;
 
-        private readonly Dictionary<string, ICameraClient> _cameraClients = new();
+        private readonly ConcurrentDictionary<string, ICameraClient> _cameraClients = new();
         public CameraClientProvider(ICameraClientFactory clientFactory, IConfiguration configuration)
         {
             _clientFactory = clientFactory;
@@ -41,8 +42,7 @@ namespace PhotoService.CameraClients
             {
                 var cameraSettings = GetCameraSettings(cameraName);
                 client = _clientFactory.Create(cameraSettings);
-                _cameraClients.Add(cameraName, client);
-                return client;
+                return _cameraClients.GetOrAdd(cameraName, client);
             }
         }
 

@@ -4,6 +4,8 @@ using CameraStandIn;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
+using PhotoService.CameraClients;
+using PhotoService.Configuration;
 
 namespace PhotoService.Tests
 {
@@ -49,6 +51,16 @@ namespace PhotoService.Tests
 
             Assert.Equal(HttpStatusCode.OK, (await TakePhoto(client, order, "Locked")).StatusCode);
             Assert.Equal(_lockedBytes, await client.GetByteArrayAsync($"/Photo/GetPhoto?orderGuid={order}"));
+        }
+
+        [Fact]
+        public async Task TwoFirstRequestsForOneCameraAtOnceShareOneClient()
+        {
+            var provider = new CameraClientProvider(new MeetingFactory(), new ConfigurationBuilder().AddInMemoryCollection(_settings).Build());
+
+            var clients = await Task.WhenAll(Task.Run(() => provider.GetCameraClient("Open")), Task.Run(() => provider.GetCameraClient("Open")));
+
+            Assert.Same(clients[0], clients[1]);
         }
 
         [Fact]
@@ -174,6 +186,18 @@ namespace PhotoService.Tests
             _settings[prefix + "Url"] = url;
             _settings[prefix + "UserName"] = userName;
             _settings[prefix + "UserPassword"] = userPassword;
+        }
+
+        // Holds each first request inside Create until the other one is there too.
+        private sealed class MeetingFactory : ICameraClientFactory
+        {
+            private readonly Barrier _barrier = new(2);
+
+            public ICameraClient Create(Param cameraSettings)
+            {
+                _barrier.SignalAndWait(5000);
+                return new SimpleCameraClient(new HttpClient(), cameraSettings.Url);
+            }
         }
 
         public void Dispose()
