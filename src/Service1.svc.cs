@@ -10,7 +10,7 @@ namespace PhotoService
     public class Service1 : IService1
     {
         private Image imgThumb = null;
-        private static string[] ImageBase64Strings;
+        private string[] ImageBase64Strings;
         private int thumbWidth = 100;
         private int thumbHeight = 100;
         private static int ImageCounts;
@@ -33,16 +33,16 @@ namespace PhotoService
                 int i = 0;
               
                 FileInfo[] files = di.GetFiles("*.jpg", SearchOption.TopDirectoryOnly);
-                // The array is sized from the count taken in the constructor, with one slot per
-                // JPEG found then, filled in file order.
-                ImageBase64Strings = new string[ImageCounts];
+                // The array is sized from the files found now, with one slot per JPEG, filled in
+                // file order.
+                ImageBase64Strings = new string[files.Length];
                 foreach (var file in files)
                 {
                     // Image.FromFile keeps the file locked until the image is disposed, so the
                     // using block releases each JPEG before the next one is read.
                     using (Image img = Image.FromFile(file.FullName))
                     {
-                        imgThumb = CreateThumbnail(img, thumbWidth, thumbHeight);
+                        using (imgThumb = CreateThumbnail(img, thumbWidth, thumbHeight))
                         using (MemoryStream mStream = new MemoryStream())
                         {
                             imgThumb.Save(mStream, System.Drawing.Imaging.ImageFormat.Jpeg);
