@@ -30,8 +30,8 @@ namespace PhotoService
 
         public async ValueTask TakePhoto(Guid orderGuid, string cameraName)
         {
-            var _client = _cameraClientProvider.GetCameraClient(cameraName);
-            byte[] data = await _client.TakePhoto();
+            var client = _cameraClientProvider.GetCameraClient(cameraName);
+            byte[] data = await client.TakePhoto();
             _photoStorage.SavePhoto(orderGuid, data);
         }
         public byte[] GetPhoto(Guid orderGuid)

@@ -20,7 +20,7 @@ class Program
         builder.Configuration.AddXmlFile("ServiceSettings.xml");
         var journalName = builder.Configuration.GetValue<string>("Section:EventLogging:param:JournalName:Value");
         var sourceName = builder.Configuration.GetValue<string>("Section:EventLogging:param:SourceName:Value");
-        var evetViewerWritter = new EventViewerLogWritter(sourceName, journalName, false);
+        var eventViewerLogWritter = new EventViewerLogWritter(sourceName, journalName, false);
         try
         {            
             builder.Host.UseNLog();
@@ -50,7 +50,7 @@ class Program
         }
         catch (Exception ex)
         {
-            evetViewerWritter.WriteError(ex.ToString());
+            eventViewerLogWritter.WriteError(ex.ToString());
         }
     }
 }
