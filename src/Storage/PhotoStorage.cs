@@ -89,7 +89,7 @@ namespace PhotoService.Storage
 
             foreach (var photo in _photos)
             {
-                string fileName = $"{photo.Key}{Constants.PhotosFileExtention}";
+                string fileName = $"{photo.Key}{Constants.PhotosFileExtension}";
                 string path = Path.Combine(_photosDir, fileName);
 
                 File.WriteAllBytes(path, photo.Value.Data);
@@ -105,7 +105,7 @@ namespace PhotoService.Storage
                 return;
             }
 
-            var files = Directory.GetFiles(_photosDir, "*" + Constants.PhotosFileExtention);
+            var files = Directory.GetFiles(_photosDir, "*" + Constants.PhotosFileExtension);
             foreach (var file in files)
             {
                 var photoData = File.ReadAllBytes(file);

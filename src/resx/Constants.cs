@@ -4,6 +4,6 @@ namespace PhotoService.resx
     {
         public const string ConfigSection = "Section";
         public const string CamerasSettingsSectionName = "Cameras";
-        public const string PhotosFileExtention = ".jpg";
+        public const string PhotosFileExtension = ".jpg";
     }
 }
