@@ -81,13 +81,13 @@ namespace PhotoService
         }
         #endregion
 
-        #region imge to stream
-        public System.IO.Stream ToStream(Image image, System.Drawing.Imaging.ImageFormat formaw)
+        #region image to stream
+        public System.IO.Stream ToStream(Image image, System.Drawing.Imaging.ImageFormat format)
         {
             try
             {
                 MemoryStream stream = new MemoryStream();
-                image.Save(stream, formaw);
+                image.Save(stream, format);
                 // The position is rewound so the caller reads from the first byte rather than from
                 // the end.
                 stream.Position = 0;
