@@ -15,7 +15,7 @@ namespace PhotoService.Configuration
         public int Value { get; set; }
         [XmlAttribute(AttributeName = "UserName")]
         public string UserName { get; set; } = default!;
-        [XmlAttribute(AttributeName = "UserName")]
+        [XmlAttribute(AttributeName = "UserPassword")]
         public string UserPassword { get; set; } = default!;
     }
 }
