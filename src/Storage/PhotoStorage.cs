@@ -48,7 +48,7 @@ namespace PhotoService.Storage
         {
             while (_photos.ContainsKey(orderGuid))
             {
-                if (_photos.TryRemove(orderGuid, out var photo))
+                if (_photos.TryRemove(orderGuid, out _))
                 {
                     _logger.LogInformation($"Photo for order {orderGuid} removed from memory");
                     return;
